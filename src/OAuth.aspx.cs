@@ -111,7 +111,9 @@ namespace QvOAuth
                 WebRequest req = WebRequest.Create(url);
                 WebResponse resp = req.GetResponse();
                 var sr = new StreamReader(resp.GetResponseStream());
-                return sr.ReadToEnd().Trim();
+                var s = sr.ReadToEnd().Trim();
+                resp.Close();
+                return s;
             }
             catch (Exception)
             {

@@ -1,0 +1,35 @@
+#!/usr/bin/env bash
+# Startar sidan med start.sh och provar dess jobb genom värden; sista raden: N passed, N failed
+cd "$(dirname "$0")"
+setsid ./start.sh > /tmp/qvoauth.log 2>&1 &
+trap "kill -- -$!" EXIT
+passed=0 failed=0
+
+# check <namn> <svar> <det svaret ska innehålla>
+check() {
+    if [[ $2 == *"$3"* ]]; then ((passed++)); echo "ok: $1"; else ((failed++)); echo "FAIL: $1: got $2"; fi
+}
+
+# signin <användare>: loggar in hos stand-in och följer alla omdirigeringar
+signin() {
+    curl -sL -m 30 --data-urlencode "user=$1" "${auth#302 }"
+}
+
+# 1. Utan kod: till inloggningen (väntar först på bygget och värden)
+for i in $(seq 180); do
+    auth=$(curl -s -o /dev/null -w '%{http_code} %{redirect_url}' localhost:8080/OAuth.aspx)
+    [[ $auth == 302* ]] && break
+    sleep 1
+done
+check "no code: redirect to the provider" "$auth" "302 http://localhost:8081/auth.aspx?scope=email&redirect_uri=http://localhost:8080/OAuth.aspx&response_type=code&client_id=qvoauth&approval_prompt=auto"
+
+# 2. Med kod: token, användare och webticket till QlikView
+check "sign-in ends at QlikView" "$(signin alice)" "Signed in as alice: on to /QlikView/"
+check "a second sign-in, with a name to escape" "$(signin "O'Brien & Co")" "Signed in as O&#39;Brien &amp; Co:"
+
+# 3. Påhittad kod: ingen webticket
+check "made-up code" "$(curl -s -m 30 'localhost:8080/OAuth.aspx?code=madeup')" "ERROR: NO WEBTICKET RECIEVED!"
+
+((failed)) && cat /tmp/qvoauth.log
+echo "$passed passed, $failed failed"
+((failed == 0))
