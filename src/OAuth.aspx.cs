@@ -23,8 +23,16 @@ namespace QvOAuth
             // 1. Svaret innehåller ingen kod ännu!
             if (string.IsNullOrEmpty(code))
             {
-                // 1.1 Kasta om de till sin auktoriseringscenter
-                Response.Redirect(string.Format("{0}?scope={1}&redirect_uri={2}&response_type=code&client_id={3}&approval_prompt=auto", GetSettings("auth"), GetSettings("scope"), GetSettings("redirect_uri"), GetSettings("client_id")));
+                // 1.1 Kasta om de till sin auktoriseringscenter, med ett state som knyter svaret till sessionen
+                Session["state"] = Guid.NewGuid().ToString("N");
+                Response.Redirect(string.Format("{0}?scope={1}&redirect_uri={2}&response_type=code&client_id={3}&approval_prompt=auto&state={4}", GetSettings("auth"), GetSettings("scope"), GetSettings("redirect_uri"), GetSettings("client_id"), Session["state"]));
+                return;
+            }
+
+            // 1.2 Koden gäller bara med samma state som sessionen skickade iväg
+            if (Session["state"] == null || !Session["state"].Equals(Request.QueryString["state"]))
+            {
+                Response.Write("ERROR: INVALID STATE!");
                 return;
             }
 

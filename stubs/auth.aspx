@@ -9,10 +9,10 @@
         if (string.IsNullOrEmpty(user))
             return;
 
-        // 2. Kom ihåg koden och skicka till redirect_uri
+        // 2. Kom ihåg koden och skicka den till redirect_uri med klientens state
         var code = Guid.NewGuid().ToString("N");
         Application["code:" + code] = user;
-        Response.Redirect(Request.QueryString["redirect_uri"] + "?code=" + code);
+        Response.Redirect(Request.QueryString["redirect_uri"] + "?code=" + code + "&state=" + Request.QueryString["state"]);
     }
 </script>
 <form method="post">User: <input name="user" /> <button>Sign in</button></form>
