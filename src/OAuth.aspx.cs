@@ -43,7 +43,7 @@ namespace QvOAuth
             // 3. Hämta den information av intresse som finns tillgänglig
             content = HttpGet(string.Format(GetSettings("property"), Deserialize(content, "access_token")));
 
-            // 4. Hämta webticket från Qlik服务器
+            // 4. Hämta webticket från QlikView-servern
             var ticket = GetWebTicket(Deserialize(content, GetSettings("property_value")), "");
             if (!string.IsNullOrEmpty(ticket))
             {
