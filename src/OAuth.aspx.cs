@@ -61,8 +61,7 @@ namespace QvOAuth
         {
             try
             {
-                var js = new JavaScriptSerializer();
-                var dObj = js.Deserialize<Dictionary<string, object>>(data);
+                var dObj = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(data);
                 return dObj.FirstOrDefault(u => u.Key == obj).Value.ToString();
             }
             catch (Exception)
@@ -100,8 +99,7 @@ namespace QvOAuth
                     return null;
 
                 // 3. Parsea svaret och returnera webticket som en sträng
-                var doc = XDocument.Parse(response);
-                return doc.Root.Element("_retval_").Value;
+                return XDocument.Parse(response).Root.Element("_retval_").Value;
             }
             catch (Exception)
             {
@@ -157,9 +155,8 @@ namespace QvOAuth
                 stream.Close();
 
                 // Beroende på status, returnera tom eller fylld sträng
-                var resp = (HttpWebResponse)request.GetResponse();
-                var answerstream = resp.GetResponseStream();
-                var answersr = new StreamReader(answerstream, Encoding.UTF8);
+                var resp = request.GetResponse();
+                var answersr = new StreamReader(resp.GetResponseStream(), Encoding.UTF8);
                 var s = answersr.ReadToEnd();
                 answersr.Close();
                 stream.Close();
