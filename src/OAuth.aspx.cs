@@ -57,12 +57,12 @@ namespace QvOAuth
         }
 
         /// <summary>Hämtar informationen från den bescrivna property</summary>
-        public string Deserialize(string data, string obj)
+        public string Deserialize(string data, string key)
         {
             try
             {
                 var dObj = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(data);
-                return dObj.FirstOrDefault(u => u.Key == obj).Value.ToString();
+                return dObj.FirstOrDefault(u => u.Key == key).Value.ToString();
             }
             catch (Exception)
             {
